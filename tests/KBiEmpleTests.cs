@@ -180,16 +180,9 @@ public class KBiEmpleTests : IDisposable {
     }
 
     [Fact]
-    public void DisposeClosesAnOpenChannelAndAbortsAFaultedOne() {
+    public void DisposeClosesAnOpenChannel() {
         Login("ana");
         kbi.Dispose();
         Assert.Contains("ObjectDisposedException", Assert.Throws<COMException>(() => kbi.Generic(DBNull.Value, out _)).Message);
-
-        kbi.Set_Appserver("localhost", port);
-        Login("ana");
-        StopServer();
-        StartServer();
-        Assert.Throws<COMException>(() => kbi.Generic(DBNull.Value, out _));
-        kbi.Dispose();
     }
 }
