@@ -36,7 +36,7 @@ public class KBiEmpleTests : IDisposable {
         });
         server.OutputDataReceived += (s, e) => { if (e.Data != null) lock (console) console.Add(e.Data); };
         server.BeginOutputReadLine();
-        Logged("listening");
+        Assert.True(Logged("listening"));
     }
 
     void StopServer() {
