@@ -39,6 +39,11 @@ namespace KBiEmpleWCF {
             return Convert.ToString(value);
         }
 
+        /// <summary>The first value of the caller's data, as text; "" where there is none.</summary>
+        static string First(object[] data) {
+            return Show(data.FirstOrDefault());
+        }
+
         static void Provider(string name) {
             if (!providers.Contains(name)) throw new FaultException("Proveedor desconocido: " + name);
         }
@@ -85,11 +90,12 @@ namespace KBiEmpleWCF {
         public int ProgramLogin(object[] pDataIN, out object[] pDataOUT, out string pStError) {
             Log("ProgramLogin", pDataIN);
             pDataOUT = pDataIN;
-            if (string.IsNullOrEmpty(Show(pDataIN.FirstOrDefault()))) {
+            var name = First(pDataIN);
+            if (name == "") {
                 pStError = "Usuario vacío";
                 return 1;
             }
-            user = Show(pDataIN[0]);
+            user = name;
             pStError = "";
             return 0;
         }
@@ -126,7 +132,7 @@ namespace KBiEmpleWCF {
 
         public int EjecutarSQL(object[] pDataIN, out object[] pDataOUT, out string pStError) {
             Log("EjecutarSQL", user, pDataIN);
-            if (string.IsNullOrEmpty(Show(pDataIN.FirstOrDefault()))) throw new FaultException("Texto SQL vacío");
+            if (First(pDataIN) == "") throw new FaultException("Texto SQL vacío");
             // The answer names the session's user, so a caller can tell on which login it ran.
             pDataOUT = pDataIN.Prepend(user).ToArray();
             pStError = "";
