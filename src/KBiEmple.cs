@@ -46,8 +46,8 @@ namespace KBiEmpleBD {
         private void InicializaServer() {
             Set_Appserver(g_valueA, g_valueB);
 
-            // A non-zero login result means the relogin was refused, so the retry that follows is
-            // never attempted.
+            // A non-zero login result means the relogin was refused or timed out, so the retry that
+            // follows is never attempted.
             if (ProgramLogin(g_data_in, out g_data_out, out g_Txterror) != 0) {
                 throw new COMException(g_Txterror);
             }
@@ -55,11 +55,15 @@ namespace KBiEmpleBD {
 
         /// <summary>
         /// Stores the two values before creating the channel so a later reconnect can rebuild an
-        /// identical one. The old channel is replaced without being closed.
+        /// identical one. The old channel is aborted before it is replaced.
         /// </summary>
         public void Set_Appserver(string valueA, string valueB) {
             g_valueA = valueA;
             g_valueB = valueB;
+
+            if (com != null) {
+                ((System.ServiceModel.IClientChannel)com).Abort();
+            }
 
             this.com = new ServiceWrapper<ServiceReference.IKBiEmpleWCF>(valueA, valueB).Channel;
         }
@@ -70,8 +74,9 @@ namespace KBiEmpleBD {
         #region IAppServer Members
 
         /// <summary>
-        /// Retried once after both communication errors and timeouts. A second failure inside the
-        /// catch block escapes as the raw exception, not a COMException.
+        /// Retried once after a communication error, but not after a timeout, when the server may
+        /// already have applied the delta. A second failure inside the catch block escapes as the
+        /// raw exception, not a COMException.
         /// </summary>
         public object AS_ApplyUpdates(string ProviderName, object Delta, int MaxErrors, out int ErrorCount, ref object OwnerData) {
             try {
@@ -99,15 +104,7 @@ namespace KBiEmpleBD {
                     return ret;
                 }
             } catch (TimeoutException toEx) {
-                InicializaServer();
-
-                var ret = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
-
-                if (ret == null) {
-                    return DBNull.Value;
-                } else {
-                    return ret;
-                }
+                throw new COMException(toEx.GetType().FullName + Message);
             } catch (Exception ex) {
                 throw new COMException(ex.GetType().FullName + ex.Message);
             }
@@ -292,7 +289,7 @@ namespace KBiEmpleBD {
             } catch (TimeoutException toEx) {
                 p_data_out = 0;
                 p_txtError = toEx.Message;
-                return 0;
+                return 1;
             } catch (Exception ex) {
                 throw new COMException(ex.Message);
             }
@@ -401,8 +398,8 @@ namespace KBiEmpleBD {
         }
 
         /// <summary>
-        /// The only method in this group that reconnects and retries once, after either a
-        /// communication error or a timeout.
+        /// The only method in this group that reconnects and retries once, after a communication
+        /// error; not after a timeout, when the server may already have run the SQL.
         /// </summary>
         public int EjecutarSQL(object pDataIN, out object pDataOUT, out string pStError) {
             try {
@@ -426,14 +423,7 @@ namespace KBiEmpleBD {
 
                 return intRes;
             } catch (TimeoutException toEx) {
-                InicializaServer();
-
-                object[] pDataIN2 = (object[])pDataIN;
-
-                var intRes = com.EjecutarSQL(pDataIN2, out object[] pDataOut, out pStError);
-                pDataOUT = pDataOut;
-
-                return intRes;
+                throw new COMException(toEx.GetType().FullName + "  " + Message);
             } catch (Exception ex) {
                 throw new COMException(ex.GetType().FullName + "  " + ex.Message);
             }

@@ -67,6 +67,12 @@ public class KBiEmpleTests : IDisposable {
 
         Assert.Equal(1, kbi.ProgramLogin(new object[] { "" }, out dataOut, out error));
         Assert.Equal("Usuario vacío", error);
+
+        // Mono reports a dropped session as a timeout, and a timed-out login is no login.
+        StopServer();
+        StartServer();
+        Assert.NotEqual(0, kbi.ProgramLogin(new object[] { "ana" }, out dataOut, out error));
+        Assert.NotEmpty(error);
     }
 
     [Fact]
@@ -155,11 +161,6 @@ public class KBiEmpleTests : IDisposable {
         Login("ana");
         StopServer();
         StartServer();
-        Assert.Equal(0, kbi.EjecutarSQL(new object[] { "SELECT 2" }, out object dataOut, out _));
-        Assert.Equal(new object[] { "ana", "SELECT 2" }, (object[])dataOut);
-
-        StopServer();
-        StartServer();
         object parameters = "p1", owner = "own";
         Assert.Equal("dsEmple|5|0|SELECT|[p1]|own", kbi.AS_GetRecords("dsEmple", 5, out _, 0, "SELECT", ref parameters, ref owner));
         Assert.True(Logged("ProgramLogin ana"));
@@ -171,11 +172,32 @@ public class KBiEmpleTests : IDisposable {
     }
 
     [Fact]
+    public void TimedOutWritesAreNotSentAgain() {
+        // Mono reports a dropped session as a timeout, after which the server may have done the work.
+        Login("ana");
+        StopServer();
+        StartServer();
+        object owner = "own";
+        var ex = Assert.Throws<COMException>(() => kbi.AS_ApplyUpdates("dsEmple", new byte[] { 1 }, -1, out _, ref owner));
+        Assert.Contains("TimeoutException", ex.Message);
+        Assert.False(Logged("AS_ApplyUpdates", 10));
+
+        kbi.Set_Appserver("localhost", port);
+        Login("ana");
+        StopServer();
+        StartServer();
+        ex = Assert.Throws<COMException>(() => kbi.EjecutarSQL(new object[] { "UPDATE emple" }, out _, out _));
+        Assert.Contains("TimeoutException", ex.Message);
+        Assert.False(Logged("EjecutarSQL", 10));
+    }
+
+    [Fact]
     public void RefusedReloginIsCOMExceptionWithTheLoginsError() {
         Assert.Equal(1, Login(""));
         StopServer();
         StartServer();
-        var ex = Assert.Throws<COMException>(() => kbi.EjecutarSQL(new object[] { "SELECT 1" }, out _, out _));
+        object parameters = "p1", owner = "own";
+        var ex = Assert.Throws<COMException>(() => kbi.AS_GetRecords("dsEmple", 5, out _, 0, "SELECT", ref parameters, ref owner));
         Assert.Equal("Usuario vacío", ex.Message);
     }
 
