@@ -32,8 +32,8 @@ namespace KBiEmpleBD {
         /// becomes the message of the thrown COMException.
         /// </summary>
         private string g_Txterror;
-        private string g_valueA;
-        private string g_valueB;
+        private string g_host;
+        private string g_port;
 
         public KBiEmple() {
         }
@@ -44,7 +44,7 @@ namespace KBiEmpleBD {
         /// it passes nulls.
         /// </summary>
         private void InicializaServer() {
-            Set_Appserver(g_valueA, g_valueB);
+            Set_Appserver(g_host, g_port);
 
             // A non-zero login result means the relogin was refused or timed out, so the retry that
             // follows is never attempted.
@@ -57,15 +57,15 @@ namespace KBiEmpleBD {
         /// Stores the two values before creating the channel so a later reconnect can rebuild an
         /// identical one. The old channel is aborted before it is replaced.
         /// </summary>
-        public void Set_Appserver(string valueA, string valueB) {
-            g_valueA = valueA;
-            g_valueB = valueB;
+        public void Set_Appserver(string host, string port) {
+            g_host = host;
+            g_port = port;
 
             if (com != null) {
                 ((System.ServiceModel.IClientChannel)com).Abort();
             }
 
-            this.com = new ServiceWrapper<ServiceReference.IKBiEmpleWCF>(valueA, valueB).Channel;
+            this.com = new ServiceWrapper<ServiceReference.IKBiEmpleWCF>(host, port).Channel;
         }
 
         private void OnChannelFaulted(object sender, EventArgs e) {
