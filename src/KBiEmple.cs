@@ -188,9 +188,7 @@ namespace KBiEmpleBD {
             } catch (System.ServiceModel.CommunicationException cEx) {
                 InicializaServer();
 
-                var res = com.AS_DataRequest(ProviderName, parametros);
-
-                return res;
+                return com.AS_DataRequest(ProviderName, parametros);
             } catch (TimeoutException toEx) {
                 throw new COMException(toEx.GetType().FullName + Message);
             } catch (Exception ex) {
@@ -370,8 +368,7 @@ namespace KBiEmpleBD {
 
         public int GenerarRMT(object pDataIN) {
             try {
-                int intRes = com.GenerarRMT((object[])pDataIN);
-                return intRes;
+                return com.GenerarRMT((object[])pDataIN);
             } catch (System.ServiceModel.FaultException fEx) {
                 throw new COMException(fEx.Message);
             } catch (System.ServiceModel.CommunicationException cEx) {
@@ -403,9 +400,7 @@ namespace KBiEmpleBD {
         /// </summary>
         public int EjecutarSQL(object pDataIN, out object pDataOUT, out string pStError) {
             try {
-                object[] pDatIN = (object[])pDataIN;
-
-                var intRes = com.EjecutarSQL(pDatIN, out object[] pDataOut, out pStError);
+                var intRes = com.EjecutarSQL((object[])pDataIN, out object[] pDataOut, out pStError);
                 pDataOUT = pDataOut;
 
                 return intRes;
@@ -414,11 +409,7 @@ namespace KBiEmpleBD {
             } catch (System.ServiceModel.CommunicationException cEx) {
                 InicializaServer();
 
-                // The input is cast again inside the handler because the variable from the try
-                // block is out of scope here.
-                object[] pDataIN2 = (object[])pDataIN;
-
-                var intRes = com.EjecutarSQL(pDataIN2, out object[] pDataOut, out pStError);
+                var intRes = com.EjecutarSQL((object[])pDataIN, out object[] pDataOut, out pStError);
                 pDataOUT = pDataOut;
 
                 return intRes;
