@@ -128,7 +128,7 @@ namespace KBiEmpleBD {
 
             object[] parametros;
 
-            if (Params is object[] && !(Params is System.DBNull)) {
+            if (Params is object[]) {
                 parametros = (object[])Params;
             } else {
                 parametros = new object[1];
@@ -279,11 +279,7 @@ namespace KBiEmpleBD {
             } catch (System.ServiceModel.FaultException fEx) {
                 throw new COMException(fEx.Message);
             } catch (System.ServiceModel.CommunicationException cEx) {
-                if (((System.ServiceModel.IClientChannel)com).State != System.ServiceModel.CommunicationState.Opened) {
-                    throw new COMException(cEx.Message);
-                } else {
-                    throw new COMException(cEx.Message);
-                }
+                throw new COMException(cEx.Message);
             } catch (TimeoutException toEx) {
                 p_data_out = 0;
                 p_txtError = toEx.Message;
